@@ -762,7 +762,7 @@ namespace AddModifyO365
                 // token as the password of a Basic login.
                 connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
                 connectInfo.MaximumConnectionRedirectionCount = 40;
-                TimeSpan timeout = connectInfo.OperationTimeout;
+                TimeSpan timeout = TimeSpan.FromMilliseconds(connectInfo.OperationTimeout);
 
                 using (var psRunspace = RunspaceFactory.CreateRunspace(connectInfo))
                 {
@@ -3029,7 +3029,7 @@ namespace AddModifyO365
                                        "http://schemas.microsoft.com/powershell/Microsoft.Exchange", psCreds);
                 connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
                 connectInfo.MaximumConnectionRedirectionCount = 40;
-                TimeSpan timeout = connectInfo.OperationTimeout;
+                TimeSpan timeout = TimeSpan.FromMilliseconds(connectInfo.OperationTimeout);
 
                 using (var psRunspace = RunspaceFactory.CreateRunspace(connectInfo))
                 {
