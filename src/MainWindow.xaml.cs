@@ -196,9 +196,9 @@ namespace AddModifyO365
                             {
                                 string encodedGlobalAdminPassword = "";
                                 string strClientID = "";
-                                // The storage convention is that DomainName holds the client ID
-                                // and GlobalAdminName holds the tenant name. SaveConfiguration
-                                // writes the fields the same way round, so the old-value and
+                                // The storage convention is that DomainName holds the tenant name
+                                // and GlobalAdminName holds the client ID. SaveConfiguration
+                                // fills the fields the same way round, so the old-value and
                                 // new-value comparisons line up.
                                 m_oldConfiguration.GlobalAdminInformation.DomainName = domainName;
                                 m_oldConfiguration.GlobalAdminInformation.GlobalAdminName = domainName;
@@ -206,11 +206,11 @@ namespace AddModifyO365
                                 if (GlobalAdminInfo.GetValue("m_strClientID") != null)
                                 {
                                     strClientID = GlobalAdminInfo.GetValue("m_strClientID").ToString();
-                                    m_oldConfiguration.GlobalAdminInformation.DomainName = strClientID;
+                                    m_oldConfiguration.GlobalAdminInformation.GlobalAdminName = strClientID;
                                 }
                                 else
                                 {
-                                    m_oldConfiguration.GlobalAdminInformation.DomainName = "";
+                                    m_oldConfiguration.GlobalAdminInformation.GlobalAdminName = "";
                                 }
                                 if (GlobalAdminInfo.GetValue("m_strSecretValue") != null)
                                 {
@@ -232,9 +232,9 @@ namespace AddModifyO365
                                 }
 
 
-                                tbUserName.Text = m_oldConfiguration.GlobalAdminInformation.GlobalAdminName;
+                                tbUserName.Text = m_oldConfiguration.GlobalAdminInformation.DomainName;
                                 tbPassword.Password = m_oldConfiguration.GlobalAdminInformation.GlobalAdminPassword;
-                                tbDomain.Text = m_oldConfiguration.GlobalAdminInformation.DomainName;
+                                tbDomain.Text = m_oldConfiguration.GlobalAdminInformation.GlobalAdminName;
 
                                 GlobalAdminInfo.Close();
                                 GlobalAdminInfo.Dispose();
@@ -437,6 +437,7 @@ namespace AddModifyO365
             btnTestCrdentials.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
             gridBottomNavigation.Visibility = m_bEditMode ? Visibility.Hidden : Visibility.Visible;
             gridEditModeBottomNavigation.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
+            gridLeftNavigation.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
             rectSplitBar.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
             sepEditMode.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
             sepEditMode_Copy.Visibility = m_bEditMode ? Visibility.Visible : Visibility.Hidden;
@@ -913,11 +914,12 @@ namespace AddModifyO365
         #endregion
 
         /// <summary>
-        /// There is no lower bound here. The Back button is disabled on page 0.
+        /// The index stops at 0, since the BrowseBack binding reaches here on page 0 too.
         /// </summary>
         private void BackClicked()
         {
-            m_nPageIndex--;
+            if (m_nPageIndex > 0)
+                m_nPageIndex--;
             SetPageVisibility();
         }
 
@@ -1033,11 +1035,14 @@ namespace AddModifyO365
 
                 if (m_ArchiveScheduleFrequency == null)
                 {
-                    // Used when no schedule dialog was confirmed this session. This is the same
-                    // object, not a copy, so the two assignments below also change
-                    // m_oldConfiguration's values. SaveConsoleAuditLog then sees those fields as
-                    // unchanged.
-                    recentConfiguration.ArchiveDatabaseSetting.ArchiveFrequency = m_oldConfiguration.ArchiveDatabaseSetting.ArchiveFrequency;
+                    // Used when no schedule dialog was confirmed this session. recentConfiguration
+                    // keeps its own object holding the loaded schedule, so the two assignments
+                    // below leave m_oldConfiguration's values for SaveConsoleAuditLog to compare.
+                    ArchiveScheduleFrequency oldFrequency = m_oldConfiguration.ArchiveDatabaseSetting.ArchiveFrequency;
+                    recentConfiguration.ArchiveDatabaseSetting.ArchiveFrequency.ScheduleType = oldFrequency.ScheduleType;
+                    recentConfiguration.ArchiveDatabaseSetting.ArchiveFrequency.ScheduleDates = oldFrequency.ScheduleDates;
+                    recentConfiguration.ArchiveDatabaseSetting.ArchiveFrequency.ScheduleDays = oldFrequency.ScheduleDays;
+                    recentConfiguration.ArchiveDatabaseSetting.ArchiveFrequency.StartTime = oldFrequency.StartTime;
                 }
                 else
                 {
@@ -1707,9 +1712,8 @@ namespace AddModifyO365
         }
 
         /// <summary>
-        /// Starts each of the three feeds that is not yet enabled. Each StartSubscription result
-        /// overwrites bRetValue, so the value returned is that of the last feed started. It stays
-        /// true when every feed was already on.
+        /// Starts each of the three feeds that is not yet enabled. Returns false when any start
+        /// failed, with that failure's message in strErrMsg, and true when every feed is on.
         /// </summary>
         private bool EnableWebHookSubscription(ref string strErrMsg)
         {
@@ -1731,7 +1735,8 @@ namespace AddModifyO365
                 {
                     if (!(objCWebHook.IsSubscriptionEnabled(strUserName, strDomain, strPassword, strSubscryptionTypeURL, strFeedContentType)))
                     {
-                        bRetValue = objCWebHook.StartSubscription(strUserName, strDomain, strPassword, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg);
+                        if (!objCWebHook.StartSubscription(strUserName, strDomain, strPassword, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg))
+                            bRetValue = false;
                     }
                     objCWebHook.ClearAuthContextTokenCache();
                 }

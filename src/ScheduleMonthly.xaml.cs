@@ -16,8 +16,10 @@ namespace AddModifyO365
         {
             InitializeComponent();
             // Starts false so that closing by X, Cancel or any other route reports that no
-            // schedule was chosen.
+            // schedule was chosen. A new schedule starts at 00:00.
             ValueAvailable = false;
+            CmBoxStartTime.Text = "00";
+            cmBoxTimeMinute.Text = "00";
         }
 
         /// <summary>
