@@ -722,7 +722,7 @@ namespace AddModifyO365
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                 var authContext = new AuthenticationContext("https://login.windows.net/" + t);
 
-                ClientCredential clientCreds = new ClientCredential(strCredentials[0].ToString(), strCredentials[1].ToString());
+                ClientCredential clientCreds = new ClientCredential(cli, k);
                 // .Result blocks this worker thread. A failed token request surfaces as an
                 // AggregateException and is caught below.
                 var tokenTask = authContext.AcquireTokenAsync("https://outlook.office365.com", clientCreds);
@@ -1270,17 +1270,20 @@ namespace AddModifyO365
                 ArchiveDatabaseInfoRegKey.SetValue("m_strScheduleWeekly", "");
                 ArchiveDatabaseInfoRegKey.SetValue("m_strServerName", "");
             }
+            ArchiveDatabaseInfoRegKey.Close();
+            domainNameKey.Close();
+            regKey.Close();
 
             // The "<tenant>(Office 365)" folder and its .dat file are the markers
             // CheckIfDomainExists tests. Creating them is what makes a repeat add fail.
             if (!System.IO.Directory.Exists(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)"))
             {
                 System.IO.Directory.CreateDirectory(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)");
-                System.IO.File.Create(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + "\\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + ".dat");
+                System.IO.File.Create(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + "\\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + ".dat").Dispose();
             }
             else if (!System.IO.File.Exists(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + "\\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + ".dat"))
             {
-                System.IO.File.Create(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + "\\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + ".dat");
+                System.IO.File.Create(Common.ExecutionPath.TrimEnd('\\') + @"\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + "\\" + recentConfiguration.GlobalAdminInformation.DomainName + "(Office 365)" + ".dat").Dispose();
             }
 
             if (!System.IO.Directory.Exists(Common.ExecutionPath.TrimEnd('\\') + @"\" + "LBAgent"))
@@ -1420,15 +1423,15 @@ namespace AddModifyO365
                     strDBSettings = strDBSettings + "\t\t\t\tNew Value : " + (recentConfiguration.AuditSQLServerInformation.UseWindowsAuthentication ? "Windows Authentication" : "SQL Authentication") + Environment.NewLine + Environment.NewLine;
                 }
 
-                if (m_oldConfiguration.AuditSQLServerInformation.UseWindowsAuthentication != recentConfiguration.AuditSQLServerInformation.UseWindowsAuthentication)
+                if (recentConfiguration.AuditSQLServerInformation.UseWindowsAuthentication == false)
                 {
-                    if (recentConfiguration.AuditSQLServerInformation.UseWindowsAuthentication == false)
+                    if (m_oldConfiguration.AuditSQLServerInformation.SQLUserName != recentConfiguration.AuditSQLServerInformation.SQLUserName)
                     {
                         strDBSettings = strDBSettings + "\t\t\tUser Name : " + Environment.NewLine;
                         strDBSettings = strDBSettings + "\t\t\t\tOld Value : " + m_oldConfiguration.AuditSQLServerInformation.SQLUserName + Environment.NewLine;
                         strDBSettings = strDBSettings + "\t\t\t\tNew Value : " + recentConfiguration.AuditSQLServerInformation.SQLUserName + Environment.NewLine + Environment.NewLine;
                     }
-                    if (recentConfiguration.AuditSQLServerInformation.UseWindowsAuthentication == false)
+                    if (m_oldConfiguration.AuditSQLServerInformation.SQLPassword != recentConfiguration.AuditSQLServerInformation.SQLPassword)
                     {
                         strDBSettings += string.Format("\t\t\tPassword of user '{0}' changed", recentConfiguration.AuditSQLServerInformation.SQLUserName);
                     }
@@ -2892,9 +2895,8 @@ namespace AddModifyO365
             }
 
             this.m_bValidatingCredentials = true;
-            Thread showProcess = new Thread(ShowProcessing);
-            showProcess.SetApartmentState(ApartmentState.STA);
-            showProcess.Start();
+            // Called on the UI thread, so the window is disabled before the worker re-enables it.
+            ShowProcessing();
             bgCheckCreds = new BackgroundWorker();
             bgCheckCreds.DoWork += new DoWorkEventHandler(BgCheckCreds_DoWork);
             bgCheckCreds.WorkerReportsProgress = true;
@@ -3000,7 +3002,7 @@ namespace AddModifyO365
                 string tenantname = strCredentials[0].Split('@').Last();
                 var authContext = new AuthenticationContext("https://login.windows.net/" + tenantname);
 
-                ClientCredential clientCreds = new ClientCredential(strCredentials[0].ToString(), strCredentials[1].ToString());
+                ClientCredential clientCreds = new ClientCredential(strCredentials[0].Split('@').First(), strCredentials[1].ToString());
                 var tokenTask = authContext.AcquireTokenAsync("https://outlook.office365.com", clientCreds);
 
                 if (tokenTask == null)
