@@ -503,7 +503,7 @@ namespace AddModifyO365
 
         private bool m_bOneDriveChecked = false;
 
-        public bool IsCheckedFlag
+        public bool IsOneDriveChecked
         {
             get
             {
@@ -661,13 +661,12 @@ namespace AddModifyO365
 
 
 
-                string c = strCredentials[0].ToString(); //get the username
-                string k = strCredentials[1].ToString(); //get the secret key
-                string t = strCredentials[0].Split('@').Last(); //get the tenant id from the username
-                string cli = strCredentials[0].Split('@').First(); //get the client id from the username
+                string strSecretKey = strCredentials[1]; //get the secret key
+                string strTenantName = strCredentials[0].Split('@').Last(); //get the tenant id from the username
+                string strClientID = strCredentials[0].Split('@').First(); //get the client id from the username
 
 
-                if (cli.Contains(" "))
+                if (strClientID.Contains(" "))
                 {
 
                     this.Dispatcher.Invoke((Action)delegate()
@@ -683,7 +682,7 @@ namespace AddModifyO365
                     return;
                 }
 
-                if (cli == "")
+                if (strClientID == "")
                 {
 
                     this.Dispatcher.Invoke((Action)delegate()
@@ -699,7 +698,7 @@ namespace AddModifyO365
                     return;
                 }
 
-                if (k == "")
+                if (strSecretKey == "")
                 {
 
                     this.Dispatcher.Invoke((Action)delegate()
@@ -720,9 +719,9 @@ namespace AddModifyO365
                 // Adds TLS 1.2 to the protocols already enabled without removing any. The setting
                 // is process-wide.
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
-                var authContext = new AuthenticationContext("https://login.windows.net/" + t);
+                var authContext = new AuthenticationContext("https://login.windows.net/" + strTenantName);
 
-                ClientCredential clientCreds = new ClientCredential(cli, k);
+                ClientCredential clientCreds = new ClientCredential(strClientID, strSecretKey);
                 // .Result blocks this worker thread. A failed token request surfaces as an
                 // AggregateException and is caught below.
                 var tokenTask = authContext.AcquireTokenAsync("https://outlook.office365.com", clientCreds);
@@ -1690,16 +1689,16 @@ namespace AddModifyO365
 
             try
             {
-                string strUserName = this.tbUserName.Text.Trim();
-                string strPassword = this.tbPassword.Password.Trim();
-                string strDomain = this.tbDomain.Text.Trim();
+                string strTenantName = this.tbUserName.Text.Trim();
+                string strSecretKey = this.tbPassword.Password.Trim();
+                string strClientID = this.tbDomain.Text.Trim();
                 string strSubscryptionType = this.cmbBoxSubscriptionType.SelectedValue.ToString();
                 string strSubscryptionTypeURL = GetSubscryptionTypeURL(strSubscryptionType);
                 string strFeedContentType = "Audit.AzureActiveDirectory";
 
                 CWebHook objCWebHook = new CWebHook();
 
-                bRetValue = objCWebHook.CheckCredential(strUserName, strDomain, strPassword, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg);
+                bRetValue = objCWebHook.CheckCredential(strTenantName, strClientID, strSecretKey, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg);
                 if (bRetValue)
                 {
                     objCWebHook.ClearAuthContextTokenCache();
@@ -1725,9 +1724,9 @@ namespace AddModifyO365
 
             try
             {
-                string strUserName = this.tbUserName.Text.Trim();
-                string strPassword = this.tbPassword.Password.Trim();
-                string strDomain = this.tbDomain.Text.Trim();
+                string strTenantName = this.tbUserName.Text.Trim();
+                string strSecretKey = this.tbPassword.Password.Trim();
+                string strClientID = this.tbDomain.Text.Trim();
                 string strSubscryptionType = this.cmbBoxSubscriptionType.SelectedValue.ToString();
                 string strSubscryptionTypeURL = GetSubscryptionTypeURL(strSubscryptionType);
 
@@ -1736,9 +1735,9 @@ namespace AddModifyO365
 
                 foreach (string strFeedContentType in arrFeedContentTypes)
                 {
-                    if (!(objCWebHook.IsSubscriptionEnabled(strUserName, strDomain, strPassword, strSubscryptionTypeURL, strFeedContentType)))
+                    if (!(objCWebHook.IsSubscriptionEnabled(strTenantName, strClientID, strSecretKey, strSubscryptionTypeURL, strFeedContentType)))
                     {
-                        if (!objCWebHook.StartSubscription(strUserName, strDomain, strPassword, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg))
+                        if (!objCWebHook.StartSubscription(strTenantName, strClientID, strSecretKey, strFeedContentType, strSubscryptionTypeURL, ref strErrMsg))
                             bRetValue = false;
                     }
                     objCWebHook.ClearAuthContextTokenCache();
