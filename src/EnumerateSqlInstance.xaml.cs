@@ -70,7 +70,7 @@ namespace AddModifyO365
                 strErrMsg = ex.Message;
             }
 
-            this.Dispatcher.Invoke((Action)delegate()
+            this.Dispatcher.Invoke(delegate()
             {
                 lblSearching.Visibility = Visibility.Hidden;
                 lstSqlServers.ItemsSource = sqlServerNames;

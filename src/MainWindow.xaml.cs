@@ -624,7 +624,7 @@ namespace AddModifyO365
                 if (strCredentials[1].Contains(" "))
                 {
 
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
 
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
@@ -645,7 +645,7 @@ namespace AddModifyO365
                     if (CheckIfDomainExists(checkdomain))
                     {
 
-                        this.Dispatcher.Invoke((Action)delegate()
+                        this.Dispatcher.Invoke(delegate()
                         {
                             this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                             this.IsEnabled = true;
@@ -669,7 +669,7 @@ namespace AddModifyO365
                 if (strClientID.Contains(" "))
                 {
 
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
 
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
@@ -685,7 +685,7 @@ namespace AddModifyO365
                 if (strClientID == "")
                 {
 
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
 
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
@@ -701,7 +701,7 @@ namespace AddModifyO365
                 if (strSecretKey == "")
                 {
 
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
 
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
@@ -728,7 +728,7 @@ namespace AddModifyO365
 
                 if (tokenTask == null)
                 {
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                         this.IsEnabled = true;
@@ -762,7 +762,6 @@ namespace AddModifyO365
                 // token as the password of a Basic login.
                 connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
                 connectInfo.MaximumConnectionRedirectionCount = 40;
-                TimeSpan timeout = TimeSpan.FromMilliseconds(connectInfo.OperationTimeout);
 
                 using (var psRunspace = RunspaceFactory.CreateRunspace(connectInfo))
                 {
@@ -792,14 +791,13 @@ namespace AddModifyO365
             catch (Exception ex)
             {
 
-                string err = ex.Message;
-                this.WriteErrorLog("In Catch statement :" + ex.Message.ToString());
+                this.WriteErrorLog("In Catch statement :" + ex.Message);
                 if (ex.InnerException != null)
                 {
-                    this.WriteErrorLog("Inner Exception : " + ex.InnerException.Message.ToString());
+                    this.WriteErrorLog("Inner Exception : " + ex.InnerException.Message);
                     if (ex.InnerException.InnerException != null)
                     {
-                        this.WriteErrorLog("Inner Exception message : " + ex.InnerException.InnerException.Message.ToString());
+                        this.WriteErrorLog("Inner Exception message : " + ex.InnerException.InnerException.Message);
                     }
                     this.WriteErrorLog("Stack Trace : " + ex.InnerException.StackTrace);
                 }
@@ -810,7 +808,7 @@ namespace AddModifyO365
             {
 
 
-                this.Dispatcher.Invoke((Action)delegate()
+                this.Dispatcher.Invoke(delegate()
                 {
 
                     this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
@@ -835,7 +833,7 @@ namespace AddModifyO365
             }
             else
             {
-                this.Dispatcher.Invoke((Action)delegate()
+                this.Dispatcher.Invoke(delegate()
                 {
                     this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                     this.IsEnabled = true;
@@ -872,40 +870,40 @@ namespace AddModifyO365
 
         private void ShowProgressControl()
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.lblProcessing.Visibility = System.Windows.Visibility.Visible;
-            }));
+            });
 
         }
 
         private void HideProgressControl()
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
-            }));
+            });
 
         }
 
 
         private void ShowProcessing()
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.lblProcessing.Visibility = System.Windows.Visibility.Visible;
                 this.IsEnabled = false;
-            }));
+            });
 
         }
 
         private void HideProcessing()
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                 this.IsEnabled = true;
-            }));
+            });
 
         }
 
@@ -2729,19 +2727,16 @@ namespace AddModifyO365
             schdWeeklyWindow.ShowDialog();
             if (schdWeeklyWindow.ValueAvailable)
             {
-                if (schdWeeklyWindow.ValueAvailable)
+                m_ArchiveScheduleFrequency = schdWeeklyWindow.ArchiveFrequency;
+                string strFrequencyText = "Archive data on every ";
+                foreach (string strDate in m_ArchiveScheduleFrequency.ScheduleDays)
                 {
-                    m_ArchiveScheduleFrequency = schdWeeklyWindow.ArchiveFrequency;
-                    string strFrequencyText = "Archive data on every ";
-                    foreach (string strDate in m_ArchiveScheduleFrequency.ScheduleDays)
-                    {
-                        strFrequencyText = strFrequencyText + strDate + ", ";
-                    }
-                    strFrequencyText = strFrequencyText.Trim().TrimEnd(',');
-                    strFrequencyText = strFrequencyText + " at " + m_ArchiveScheduleFrequency.StartTime + ":00";
-
-                    lblScheduleFrequency.Text = strFrequencyText;
+                    strFrequencyText = strFrequencyText + strDate + ", ";
                 }
+                strFrequencyText = strFrequencyText.Trim().TrimEnd(',');
+                strFrequencyText = strFrequencyText + " at " + m_ArchiveScheduleFrequency.StartTime + ":00";
+
+                lblScheduleFrequency.Text = strFrequencyText;
             }
             schdWeeklyWindow = null;
         }
@@ -2977,11 +2972,11 @@ namespace AddModifyO365
         private void BgCheckCreds_DoWork(object sender, DoWorkEventArgs e)
         {
             m_bValidCredentials = false;
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                 this.IsEnabled = true;
-            }));
+            });
             m_bValidCredentials = true;
         }
 
@@ -3001,12 +2996,12 @@ namespace AddModifyO365
                 string tenantname = strCredentials[0].Split('@').Last();
                 var authContext = new AuthenticationContext("https://login.windows.net/" + tenantname);
 
-                ClientCredential clientCreds = new ClientCredential(strCredentials[0].Split('@').First(), strCredentials[1].ToString());
+                ClientCredential clientCreds = new ClientCredential(strCredentials[0].Split('@').First(), strCredentials[1]);
                 var tokenTask = authContext.AcquireTokenAsync("https://outlook.office365.com", clientCreds);
 
                 if (tokenTask == null)
                 {
-                    this.Dispatcher.Invoke((Action)delegate()
+                    this.Dispatcher.Invoke(delegate()
                     {
                         this.lblProcessing.Visibility = System.Windows.Visibility.Hidden;
                         this.IsEnabled = true;
@@ -3035,7 +3030,6 @@ namespace AddModifyO365
                                        "http://schemas.microsoft.com/powershell/Microsoft.Exchange", psCreds);
                 connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
                 connectInfo.MaximumConnectionRedirectionCount = 40;
-                TimeSpan timeout = TimeSpan.FromMilliseconds(connectInfo.OperationTimeout);
 
                 using (var psRunspace = RunspaceFactory.CreateRunspace(connectInfo))
                 {

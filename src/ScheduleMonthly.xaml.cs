@@ -207,7 +207,7 @@ namespace AddModifyO365
                 (chk25.IsChecked == false) && (chk26.IsChecked == false) && (chk27.IsChecked == false) && (chk28.IsChecked == false) &&
                 (chk29.IsChecked == false) && (chk30.IsChecked == false) && (chk31.IsChecked == false))
             {
-                MsgBox.Show(this, string.Format("Please select dates."));
+                MsgBox.Show(this, "Please select dates.");
             }
             else
             {
