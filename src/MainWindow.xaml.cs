@@ -1342,7 +1342,7 @@ namespace AddModifyO365
                 // Only the fact that the secret changed is logged, never its value.
                 if (m_oldConfiguration.GlobalAdminInformation.GlobalAdminPassword != recentConfiguration.GlobalAdminInformation.GlobalAdminPassword)
                 {
-                    strGlobalAdminInfo += string.Format("\t\t\tPassword of user '{0}@{1}' changed", recentConfiguration.GlobalAdminInformation.GlobalAdminName, recentConfiguration.GlobalAdminInformation.DomainName);
+                    strGlobalAdminInfo += string.Format("\t\t\tPassword of user '{0}@{1}' changed", recentConfiguration.GlobalAdminInformation.GlobalAdminName, recentConfiguration.GlobalAdminInformation.DomainName) + Environment.NewLine + Environment.NewLine;
                 }
 
 
@@ -1430,7 +1430,7 @@ namespace AddModifyO365
                     }
                     if (m_oldConfiguration.AuditSQLServerInformation.SQLPassword != recentConfiguration.AuditSQLServerInformation.SQLPassword)
                     {
-                        strDBSettings += string.Format("\t\t\tPassword of user '{0}' changed", recentConfiguration.AuditSQLServerInformation.SQLUserName);
+                        strDBSettings += string.Format("\t\t\tPassword of user '{0}' changed", recentConfiguration.AuditSQLServerInformation.SQLUserName) + Environment.NewLine + Environment.NewLine;
                     }
                 }
 
