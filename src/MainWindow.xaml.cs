@@ -615,7 +615,7 @@ namespace AddModifyO365
         private void CheckGlobalAdminCredentialsAsync(Object credentials)
         {
 
-            Boolean localvalidation = false;
+            Boolean bCredentialsValid = false;
             string[] strCredentials = credentials as string[];
 
             try
@@ -743,17 +743,17 @@ namespace AddModifyO365
 
                 accessToken = "Bearer " + accessToken;
 
-                SecureString accessTokenss = new SecureString();
+                SecureString secureAccessToken = new SecureString();
                 // PSCredential needs a SecureString, so the bearer token is copied in one
                 // character at a time.
                 foreach (var ch in accessToken)
                 {
-                    accessTokenss.AppendChar(ch);
+                    secureAccessToken.AppendChar(ch);
                 }
 
                 string cmdletServiceUrl = "https://ps.outlook.com/PowerShell-LiveID?PSVersion=2.0";
                 PSCredential psCreds = new PSCredential(strCredentials[0],
-                accessTokenss);
+                secureAccessToken);
 
                 WSManConnectionInfo connectInfo = new WSManConnectionInfo(
                                        new Uri(cmdletServiceUrl + "&BasicAuthToOAuthConversion=true"),
@@ -783,7 +783,7 @@ namespace AddModifyO365
 
 
                         // Reached only if the runspace opened and the cmdlet ran without throwing.
-                        localvalidation = true;
+                        bCredentialsValid = true;
 
                     }
                 }
@@ -804,7 +804,7 @@ namespace AddModifyO365
             }
 
 
-            if (localvalidation == true)
+            if (bCredentialsValid == true)
             {
 
 
@@ -2986,7 +2986,7 @@ namespace AddModifyO365
         /// </summary>
         private bool CheckGlobalAdminCredentialsSync(string[] strCredentials)
         {
-            Boolean localvalidation = false;
+            Boolean bCredentialsValid = false;
 
             try
             {
@@ -3009,21 +3009,21 @@ namespace AddModifyO365
                         return;
                     });
 
-                    return localvalidation;
+                    return bCredentialsValid;
                 }
 
                 string accessToken = tokenTask.Result.AccessToken;
 
                 accessToken = "Bearer " + accessToken;
 
-                SecureString accessTokenss = new SecureString();
+                SecureString secureAccessToken = new SecureString();
                 foreach (var ch in accessToken)
                 {
-                    accessTokenss.AppendChar(ch);
+                    secureAccessToken.AppendChar(ch);
                 }
 
                 PSCredential psCreds = new PSCredential(strCredentials[0],
-                accessTokenss);
+                secureAccessToken);
 
                 WSManConnectionInfo connectInfo = new WSManConnectionInfo(
                                        new Uri(cmdletServiceUrl + "&BasicAuthToOAuthConversion=true"),
@@ -3046,7 +3046,7 @@ namespace AddModifyO365
                         psPipeline.Invoke();
 
 
-                        localvalidation = true;
+                        bCredentialsValid = true;
 
                     }
                 }
@@ -3054,7 +3054,7 @@ namespace AddModifyO365
             catch (Exception)
             { }
 
-            return localvalidation;
+            return bCredentialsValid;
         }
     }
 }
