@@ -201,7 +201,6 @@ namespace AddModifyO365
                                 // fills the fields the same way round, so the old-value and
                                 // new-value comparisons line up.
                                 m_oldConfiguration.GlobalAdminInformation.DomainName = domainName;
-                                m_oldConfiguration.GlobalAdminInformation.GlobalAdminName = domainName;
                                 
                                 if (GlobalAdminInfo.GetValue("m_strClientID") != null)
                                 {
@@ -976,12 +975,8 @@ namespace AddModifyO365
         {
             Office365DomainConfiguration recentConfiguration = new Office365DomainConfiguration();
             //global admin info
-            recentConfiguration.GlobalAdminInformation.DomainName = this.tbDomain.Text.Trim();
-            recentConfiguration.GlobalAdminInformation.GlobalAdminName = this.tbUserName.Text.Trim();
-            recentConfiguration.GlobalAdminInformation.GlobalAdminPassword = this.tbPassword.Password;
-
-            // These lines replace the two above them. The final convention is DomainName = tenant
-            // name and GlobalAdminName = client ID, which matches ReadConfigurationFromRegistry.
+            // DomainName = tenant name and GlobalAdminName = client ID, which matches
+            // ReadConfigurationFromRegistry.
             recentConfiguration.GlobalAdminInformation.DomainName = this.tbUserName.Text.Trim();
             recentConfiguration.GlobalAdminInformation.GlobalAdminName = this.tbDomain.Text.Trim();
             recentConfiguration.GlobalAdminInformation.GlobalAdminPassword = this.tbPassword.Password;
